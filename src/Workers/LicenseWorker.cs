@@ -29,7 +29,7 @@ namespace iTS.PaperCut.PrintAuditing.Service.Workers
             while (!stoppingToken.IsCancellationRequested)
             {
                 var license = _licenseManager.LoadLicense();
-                if (license.Status != LicenseStatus.OK)
+                if (license.Status != LicenseStatus.Ok)
                 {
                     _logger.LogInformation($"license status [{license.Status}], with errors [{String.Join(',', license.Errors)}] terminating application");
                     // StopApplication begins a graceful shutdown of every hosted service; break
