@@ -70,8 +70,9 @@ namespace System.Management
 
         internal ManagementObject(string jobFilePath)
             : base(File.ReadAllLines(jobFilePath)
-                .Where(line => line.Contains('='))
-                .ToDictionary(line => line.Split('=', 2)[0], line => line.Split('=', 2)[1]))
+                .Select(line => line.Split('=', 2))
+                .Where(parts => parts.Length == 2)
+                .ToDictionary(parts => parts[0], parts => parts[1]))
         {
             _jobFilePath = jobFilePath;
         }
