@@ -5,6 +5,7 @@ using WorkflowCore.Interface;
 using Xunit;
 using iTS.PaperCut.PrintAuditing.Service.Domain;
 using iTS.PaperCut.PrintAuditing.Service.Infrastructure.Windows;
+using iTS.PaperCut.PrintAuditing.Service.Utils;
 using iTS.PaperCut.PrintAuditing.Service.Workers;
 using iTS.PaperCut.PrintAuditing.Service.Workflows;
 
@@ -95,6 +96,34 @@ namespace iTS.PaperCut.PrintAuditing.Service.Tests
             }
 
             Assert.Contains("<DocumentName>resumed.ps</DocumentName>", File.ReadAllText("audit/00003.xml"));
+        }
+
+        [Fact]
+        public async Task JobThatCannotBeMovedStaysQueuedAndLaterJobsAreAudited()
+        {
+            QueueJob(6, "Printed", "owner", "collides.ps");
+            Directory.CreateDirectory("store/spools");
+            File.WriteAllText("store/spools/00006.spl", "earlier");
+
+            using (var host = await StartHostWithoutLicenseWorker())
+            {
+                await Task.Delay(TimeSpan.FromSeconds(3));
+                QueueJob(7, "Printed", "owner", "later.ps");
+                await WaitFor(() => File.Exists("audit/00007.xml"));
+                await host.StopAsync();
+            }
+
+            Assert.True(File.Exists("audit/00007.xml"));
+            Assert.Equal(new[] { "00006.shd", "00006.spl" }, Directory.GetFiles(SpoolerFolder).Select(Path.GetFileName).Order());
+            Assert.Equal("earlier", File.ReadAllText("store/spools/00006.spl"));
+        }
+
+        [Fact]
+        public void ToolWithMoreOutputThanThePipeHoldsIsWaitedFor()
+        {
+            var run = Task.Run(() => Runner.RunProcess("/usr/bin/seq", "100000"));
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)) && run.Result);
         }
 
         [Fact]

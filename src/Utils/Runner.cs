@@ -14,10 +14,14 @@ namespace iTS.PaperCut.PrintAuditing.Service.Utils
             var usedLogger = logger ?? NullLogger.Instance;
 
             usedLogger.LogDebug($"creating process [{file}] with arguments [{args}]");
-            var process = CreateProcess(file, args, elevated);
+            using var process = CreateProcess(file, args, elevated);
 
             usedLogger.LogDebug("starting");
             var started = process.Start();
+            // The redirected streams are drained, so a tool that writes more than a pipe holds
+            // does not block on its output.
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
 
             usedLogger.LogDebug($"started [{started}], waiting for finish");
             process.WaitForExit();

@@ -30,17 +30,32 @@ namespace iTS.PaperCut.PrintAuditing.Service.Workers
 
                 foreach (var job in jobs)
                 {
-                    // The spool file is moved into the store first, so the workflow works on a
-                    // file outside the spooler folder before the job is deleted below.
-                    string filePath = FileUtils.MoveFileToFolder(job.SpoolFilePath, "store/spools");
-                    job.SpoolFilePath = filePath; 
-                    // This name must match AuditPrintJobWorkflowV1.Id.
-                    var wfId = await _wfHost.StartWorkflow("AuditPrintJobWorkflowV1", new AuditPrintJobData() { PrintJobInfo = job });
-                     _logger.LogDebug($"Started workflow with ID [{wfId}] for job [{job.JobId}]");
+                    var spoolFilePath = job.SpoolFilePath;
+                    string? wfId = null;
+                    try
+                    {
+                        // The spool file is moved into the store first, so the workflow works on a
+                        // file outside the spooler folder before the job is deleted below.
+                        string filePath = FileUtils.MoveFileToFolder(job.SpoolFilePath, "store/spools");
+                        job.SpoolFilePath = filePath; 
+                        // This name must match AuditPrintJobWorkflowV1.Id.
+                        wfId = await _wfHost.StartWorkflow("AuditPrintJobWorkflowV1", new AuditPrintJobData() { PrintJobInfo = job });
+                         _logger.LogDebug($"Started workflow with ID [{wfId}] for job [{job.JobId}]");
 
-                    // Removing the job from the spooler keeps the next poll from picking it up
-                    // again.
-                    _spoolRepo.Delete(job.JobId);
+                        // Removing the job from the spooler keeps the next poll from picking it up
+                        // again.
+                        _spoolRepo.Delete(job.JobId);
+                    }
+                    catch (Exception ex)
+                    {
+                        // The job stays in the spooler for the next poll, so a spool file that no
+                        // workflow took goes back beside it.
+                        _logger.LogError(ex, $"auditing job [{job.JobId}] failed");
+                        if (wfId == null && job.SpoolFilePath != spoolFilePath)
+                        {
+                            File.Move(job.SpoolFilePath, spoolFilePath);
+                        }
+                    }
                 }
                 await Task.Delay(TimeSpan.FromSeconds(2), stoppingToken);
             }

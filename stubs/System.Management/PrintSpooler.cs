@@ -6,7 +6,8 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    // The files hold no handles, so Dispose has nothing to release here.
+    public class ManagementObjectSearcher : IDisposable
     {
         private const string SpoolerFolder = @"C:\Windows\System32\spool\PRINTERS";
         // SELECT * FROM Win32_PrintJob WHERE <property> = <number or quoted string with \\ and \' escapes>
@@ -34,9 +35,13 @@ namespace System.Management
                 .Where(job => Equals(job[match.Groups[1].Value], value));
             return new ManagementObjectCollection(jobs.ToList<ManagementBaseObject>());
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>
+    public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>, IDisposable
     {
         private readonly List<ManagementBaseObject> _objects;
 
@@ -50,9 +55,13 @@ namespace System.Management
         public IEnumerator<ManagementBaseObject> GetEnumerator() => _objects.GetEnumerator();
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : IDisposable
     {
         private readonly Dictionary<string, string> _properties;
 
@@ -62,6 +71,10 @@ namespace System.Management
         }
 
         public object? this[string propertyName] => _properties.GetValueOrDefault(propertyName);
+
+        public void Dispose()
+        {
+        }
     }
 
     public class ManagementObject : ManagementBaseObject

@@ -25,7 +25,7 @@ namespace iTS.PaperCut.PrintAuditing.Service.Infrastructure.Windows
             var query = $"SELECT * FROM Win32_PrintJob WHERE JobStatus = '{statusName}'";
 
             _logger.LogTrace("Executing WMI query for jobs: {Query}", query);
-            var queryResult = WmiInfoService.ExecuteQuery(query);
+            using var queryResult = WmiInfoService.ExecuteQuery(query);
             var printJobs = new List<PrintJob>();
 
             foreach (var wmiObject in queryResult)
@@ -33,6 +33,7 @@ namespace iTS.PaperCut.PrintAuditing.Service.Infrastructure.Windows
                 // Spool file paths are resolved under the default Windows spool folder.
                 var printJob = WmiPrintJobMapper.MapFrom(wmiObject, @"C:\Windows\System32\spool\PRINTERS");
                 printJobs.Add(printJob);
+                wmiObject.Dispose();
             }
             return printJobs;
         }
@@ -40,7 +41,7 @@ namespace iTS.PaperCut.PrintAuditing.Service.Infrastructure.Windows
         public bool Delete(int jobId)
         {
             // jobId is an int, so it is interpolated without quotes.
-            var queryResult = WmiInfoService.ExecuteQuery($"SELECT * FROM Win32_PrintJob WHERE JobId = {jobId}");
+            using var queryResult = WmiInfoService.ExecuteQuery($"SELECT * FROM Win32_PrintJob WHERE JobId = {jobId}");
             // Deletes only when exactly one job matches; zero or several matches return false.
             if (queryResult.Count != 1)
             {
@@ -49,6 +50,7 @@ namespace iTS.PaperCut.PrintAuditing.Service.Infrastructure.Windows
             foreach (ManagementObject job in queryResult)
             {
                 job.Delete();
+                job.Dispose();
                 return true;
             }
 

@@ -8,7 +8,7 @@ namespace iTS.PaperCut.PrintAuditing.Service.Infrastructure.Windows
         {
             // Queries root\cimv2 on the local machine by name; the caller owns the returned
             // collection.
-            var query = new ManagementObjectSearcher(@"\\" + Environment.MachineName + "\\root\\cimv2", wmiQueryString);
+            using var query = new ManagementObjectSearcher(@"\\" + Environment.MachineName + "\\root\\cimv2", wmiQueryString);
             return query.Get();
         }
     }
