@@ -16,9 +16,9 @@ namespace iTS.PaperCut.PrintAuditing.Service.Extensions
         {
             var typeName = typeof(T).Name;
 
-            var forwarderOptionsSection = configuration.GetSection(typeName);
+            var optionsSection = configuration.GetSection(typeName);
 
-            services.Configure<T>(forwarderOptionsSection);
+            services.Configure<T>(optionsSection);
 
             // Registers T itself as transient, so each resolution gets the monitor's current value
             // and picks up reloaded configuration.

@@ -25,9 +25,7 @@ namespace iTS.PaperCut.PrintAuditing.Service.Infrastructure
                 _logger.LogDebug("creating connection");
                 // This must name the same file as the WorkflowCore connection string in Program,
                 // resolved against the working directory.
-                var connectionString = new SqliteConnection("Data Source=database.db;");
-
-                using (var connection = connectionString)
+                using (var connection = new SqliteConnection("Data Source=database.db;"))
                 {
                     connection.Open();
                     var command = connection.CreateCommand();
@@ -37,9 +35,9 @@ namespace iTS.PaperCut.PrintAuditing.Service.Infrastructure
                     command.CommandText = "VACUUM;";
 
                     _logger.LogDebug("running routine");
-                    var rowsAffe = command.ExecuteNonQuery();
+                    var rowsAffected = command.ExecuteNonQuery();
 
-                    _logger.LogDebug($"closing connection (result: [{rowsAffe}])");
+                    _logger.LogDebug($"closing connection (result: [{rowsAffected}])");
                     connection.Close();
                 }
             }
