@@ -36,8 +36,7 @@ namespace iTS.PaperCut.PrintAuditing.Service.Workers
                     {
                         // The spool file is moved into the store first, so the workflow works on a
                         // file outside the spooler folder before the job is deleted below.
-                        string filePath = FileUtils.MoveFileToFolder(job.SpoolFilePath, "store/spools");
-                        job.SpoolFilePath = filePath; 
+                        job.SpoolFilePath = FileUtils.MoveFileToFolder(job.SpoolFilePath, "store/spools");
                         // This name must match AuditPrintJobWorkflowV1.Id.
                         wfId = await _wfHost.StartWorkflow("AuditPrintJobWorkflowV1", new AuditPrintJobData() { PrintJobInfo = job });
                          _logger.LogDebug($"Started workflow with ID [{wfId}] for job [{job.JobId}]");

@@ -28,10 +28,9 @@ namespace iTS.PaperCut.PrintAuditing.Service.Workflows.Steps
         {
             // File.Move without overwrite throws if a file with the same name already exists in
             // the output folder.
-            var outputSpoolPath = FileUtils.MoveFileToFolder(PrintJob.SpoolFilePath, _options.OutputFolderPath);
             // The moved spool file is recorded in the workflow's data at once, so a retry after a
             // later failure moves it from where it is now.
-            PrintJob.SpoolFilePath = outputSpoolPath;
+            PrintJob.SpoolFilePath = FileUtils.MoveFileToFolder(PrintJob.SpoolFilePath, _options.OutputFolderPath);
             var outputConvertedPath = FileUtils.MoveFileToFolder(ConvertedFilePath, _options.OutputFolderPath);
             
             // The paths are updated before the XML is built so the summary records the final
