@@ -43,12 +43,12 @@ namespace iTS.PaperCut.PrintAuditing.Service.Workflows
                 })
                 .Name("Init")
                 .Then<ConvertSpoolStep>()
-                .Input(pdf => pdf.SpoolFilePath,job => job.PrintJobInfo.SpoolFilePath)
-                .Output(job => job.ConvertedFilePath, pdf => pdf.OutputFilePath)
+                .Input(step => step.SpoolFilePath,data => data.PrintJobInfo.SpoolFilePath)
+                .Output(data => data.ConvertedFilePath, step => step.OutputFilePath)
                 .Name("ConvertSpoolStep")
                 .Then<CreateJobSummaryStep>()
-                .Input(job => job.PrintJob,job => job.PrintJobInfo)
-                .Input(job => job.ConvertedFilePath,job => job.ConvertedFilePath)
+                .Input(step => step.PrintJob,data => data.PrintJobInfo)
+                .Input(step => step.ConvertedFilePath,data => data.ConvertedFilePath)
                 .Name("CreateJobSummaryStep");
         }
     }
