@@ -8,8 +8,8 @@ namespace iTS.PaperCut.PrintAuditing.Service.Infrastructure.Windows
         {
             // Queries root\cimv2 on the local machine by name; the caller owns the returned
             // collection.
-            using var query = new ManagementObjectSearcher(@"\\" + Environment.MachineName + "\\root\\cimv2", wmiQueryString);
-            return query.Get();
+            using var searcher = new ManagementObjectSearcher(@"\\" + Environment.MachineName + "\\root\\cimv2", wmiQueryString);
+            return searcher.Get();
         }
     }
 }
